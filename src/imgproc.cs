@@ -59,7 +59,7 @@ unsafe internal partial class Module1
     [ReliabilityContractAttribute(Consistency.WillNotCorruptState, System.Runtime.ConstrainedExecution.Cer.Success)]
     public static extern unsafe void* EncodePointer(void* _Ptr);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("msvcrt.dll", EntryPoint = "__CxxQueryExceptionSize", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern int __CxxQueryExceptionSize();
@@ -68,30 +68,28 @@ unsafe internal partial class Module1
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern unsafe void* newArray(uint p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("msvcrt.dll", EntryPoint = "__CxxDetectRethrow", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern unsafe int __CxxDetectRethrow(void* p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("msvcrt.dll", EntryPoint = "__CxxUnregisterExceptionObject", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern unsafe void __CxxUnregisterExceptionObject(void* p0, int p1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("msvcrt.dll", EntryPoint = "__CxxExceptionFilter", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern unsafe int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
 
-    [MethodImplAttribute(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurityAttribute()]
-    internal static extern unsafe void delete(void* p0);
+    internal static unsafe void delete(void* p0) => Marshal.FreeHGlobal((IntPtr)p0);
 
-    [MethodImplAttribute(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurityAttribute()]
-    internal static extern unsafe void* @new(uint p0);
+    internal static unsafe void* @new(uint p0) => (void*)Marshal.AllocHGlobal((IntPtr)p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("msvcrt.dll", EntryPoint = "__CxxRegisterExceptionObject", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern unsafe int __CxxRegisterExceptionObject(void* p0, void* p1);
@@ -108,17 +106,17 @@ unsafe internal partial class Module1
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern unsafe void* _getFiberPtrId();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("msvcrt.dll", EntryPoint = "_cexit", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void _cexit();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("KERNEL32.dll", EntryPoint = "Sleep", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void Sleep(uint p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("msvcrt.dll", EntryPoint = "abort", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void abort();
@@ -127,22 +125,22 @@ unsafe internal partial class Module1
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void __security_init_cookie();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("msvcrt.dll", EntryPoint = "terminate", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern void terminate();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("msvcrt.dll", EntryPoint = "__FrameUnwindFilter", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImplAttribute(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurityAttribute()]
     internal static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 
     /// <summary>
-    /// Allocates 36 bytes for the descriptor and runs av on it; if av throws, the finally block
+    /// Allocates 40 bytes for the descriptor and runs av on it; if av throws, the finally block
     /// frees the memory so nothing leaks, and a null allocation returns null.
     /// </summary>
     internal unsafe static scMetaImg* NewMetaImg() {
-        scMetaImg* par_ptr = (scMetaImg*)@new(36u);
+        scMetaImg* par_ptr = (scMetaImg*)@new(40u);
         bool flag = false;
         scMetaImg* result;
         try {
@@ -183,14 +181,14 @@ unsafe internal partial class Module1
         }
     }
     internal unsafe static void SetBitmapPalette(scMetaImg* p_meta_img, Bitmap bmp) {
-        // The count at offset 32 is read as the number of palette entries and the table pointer
+        // The count at offset 36 is read as the number of palette entries and the table pointer
         // sits at offset 28; entries are 4 bytes each, so a count of 256 walks 1024 bytes. The
         // count must not exceed the bitmap's own palette length or Entries[i] throws.
-        if (*(int*)((nint)p_meta_img + 32) > 0) {
+        if (*(int*)((nint)p_meta_img + 36) > 0) {
             ColorPalette cp = bmp.Palette;
-            SC_METAIMG_PALETTE* ptr = (SC_METAIMG_PALETTE*)*(int*)((nint)p_meta_img + 28);
+            SC_METAIMG_PALETTE* ptr = (SC_METAIMG_PALETTE*)*(nint*)((nint)p_meta_img + 28);
             SC_METAIMG_PALETTE* pal = ptr;
-            int num = *(int*)((nint)p_meta_img + 32);
+            int num = *(int*)((nint)p_meta_img + 36);
             for (int i = 0; i < num; i++) {
                 byte* entry = (byte*)pal;
                 // Each source entry is laid out R, G, B, A in bytes 0 to 3, while FromArgb takes
@@ -306,7 +304,7 @@ unsafe internal partial class Module1
         // at least this many 4-byte entries.
         int num = bmp.Palette.Entries.Length;
         if (num != 0) {
-            SC_METAIMG_PALETTE* ptr = (SC_METAIMG_PALETTE*)*(int*)((nint)p_meta_img + 28);
+            SC_METAIMG_PALETTE* ptr = (SC_METAIMG_PALETTE*)*(nint*)((nint)p_meta_img + 28);
             for (int i = 0; i < num; i++) {
                 *(byte*)((nint)ptr + 2) = bmp.Palette.Entries[i].B;
                 *(byte*)((nint)ptr + 1) = bmp.Palette.Entries[i].G;
@@ -392,6 +390,95 @@ unsafe internal partial class Module1
     internal unsafe static void* scImageHandler_Create(sbyte* img_filename) {
         return (void*)bj(img_filename);
     }
+    /// <summary>
+    /// Sets a fresh descriptor to empty, with null pixel and palette pointers and zero fields.
+    /// </summary>
+    internal unsafe static scMetaImg* av(scMetaImg* p_meta_img) {
+        for (int i = 0; i < 40; i++) {
+            *(byte*)((nint)p_meta_img + i) = 0;
+        }
+        return p_meta_img;
+    }
+    /// <summary>
+    /// Loads the file into a new descriptor, rows top to bottom at the bytes per row stored at
+    /// offset 8; returns null with the error text set when the file or its format fails.
+    /// </summary>
+    internal unsafe static scMetaImg* bj(sbyte* img_filename) {
+        try {
+            using (Bitmap bmp = new Bitmap(new string(img_filename))) {
+                scMetaImg* p_meta_img = NewMetaImg();
+                int channel, width, height, bit, pal_size;
+                if (GetBitmapInfo(bmp, &channel, &width, &height, &bit, &pal_size) == -1) {
+                    delete((void*)p_meta_img);
+                    return null;
+                }
+                int row_bytes = (width * channel * bit + 7) / 8;
+                *(int*)((nint)p_meta_img + 8) = row_bytes;
+                *(int*)((nint)p_meta_img + 12) = width;
+                *(int*)((nint)p_meta_img + 16) = height;
+                *(int*)((nint)p_meta_img + 20) = bit;
+                *(int*)((nint)p_meta_img + 24) = channel;
+                *(nint*)((nint)p_meta_img + 28) = (nint)@new((uint)(pal_size * 4));
+                *(int*)((nint)p_meta_img + 36) = pal_size;
+                GetBitmapPalette(bmp, p_meta_img);
+                *(nint*)p_meta_img = (nint)@new((uint)(row_bytes * height));
+                BitmapData img_data = bmp.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, bmp.PixelFormat);
+                CopyRows((byte*)(void*)img_data.Scan0, img_data.Stride, (byte*)*(nint*)p_meta_img, row_bytes, row_bytes, height, channel * bit);
+                bmp.UnlockBits(img_data);
+                myGlobal.str_error = "No Error";
+                return p_meta_img;
+            }
+        }
+        catch (Exception exp) {
+            myGlobal.str_error = exp.Message;
+            return null;
+        }
+    }
+    /// <summary>
+    /// Copies the descriptor's rows into Scan0 at the bitmap's 4-byte aligned stride.
+    /// </summary>
+    internal unsafe static int bd(byte* scan0, scMetaImg* p_meta_img) {
+        int width = *(int*)((nint)p_meta_img + 12);
+        int color_format = *(int*)((nint)p_meta_img + 24) * *(int*)((nint)p_meta_img + 20);
+        CopyRows((byte*)*(nint*)p_meta_img, *(int*)((nint)p_meta_img + 8), scan0, (width * color_format + 31) / 32 * 4, (width * color_format + 7) / 8, *(int*)((nint)p_meta_img + 16), color_format);
+        return 0;
+    }
+    /// <summary>
+    /// 1-bit rows stay packed as they are, eight pixels a byte, so the row copy of bd serves.
+    /// </summary>
+    internal unsafe static int be(byte* scan0, scMetaImg* p_meta_img) {
+        return bd(scan0, p_meta_img);
+    }
+    /// <summary>
+    /// Copies row_bytes of each row; 24-bit pixels swap their first and third bytes, since the
+    /// descriptor holds R, G, B and GDI+ holds B, G, R.
+    /// </summary>
+    internal unsafe static void CopyRows(byte* src, int src_stride, byte* dst, int dst_stride, int row_bytes, int height, int color_format) {
+        for (int y = 0; y < height; y++) {
+            byte* s = src + (nint)y * src_stride;
+            byte* d = dst + (nint)y * dst_stride;
+            for (int x = 0; x < row_bytes; x++) {
+                d[x] = s[x];
+            }
+            if (color_format == 24) {
+                for (int x = 0; x + 2 < row_bytes; x += 3) {
+                    d[x] = s[x + 2];
+                    d[x + 2] = s[x];
+                }
+            }
+        }
+    }
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 40)]
+internal struct scMetaImg {
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct SC_METAIMG_PALETTE {
+}
+
+internal struct _EXCEPTION_POINTERS {
 }
 
 internal class myGlobal
@@ -410,6 +497,9 @@ internal class myGlobal
 }
 
 namespace b {
+    internal enum Progress {
+    }
+
     [Serializable]
     internal class ModuleLoadException : System.Exception {
         public const string Nested = "A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n";
