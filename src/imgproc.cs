@@ -246,7 +246,7 @@ unsafe internal partial class Module1
                 rect = rectangle;
 
                 // The pixel buffer stays locked while the copy routines write through Scan0; it is
-                // unlocked only after saving succeeds.
+                // unlocked before saving, so the encoder sees the copied pixels.
                 img_data = bmp.LockBits(rectangle, ImageLockMode.ReadWrite, bmp.PixelFormat);
 
                 IntPtr intPtr = img_data.Scan0;
@@ -264,6 +264,7 @@ unsafe internal partial class Module1
                         result = be(ptr0, p_meta_img);
                         break;
                 }
+                bmp.UnlockBits(img_data);
 
                 str = new string(img_filename);
                 if (num == 0) {
@@ -287,13 +288,13 @@ unsafe internal partial class Module1
                     File.WriteAllBytes(str, ms.ToArray());
                 }
 
-                bmp.UnlockBits(img_data);
                 myGlobal.str_error = "No Error";
                 // Zero signals success; any exception leaves the result at -1 and stores the
                 // exception text as the last error.
                 result = 0;
             }
             catch (Exception exp) {
+                result = -1;
                 myGlobal.str_error = exp.Message;
             }
         }

@@ -36,10 +36,10 @@ public unsafe class ImageTests
     static byte* Pixels(byte* img) => (byte*)*(IntPtr*)img;
     static byte* Palette(byte* img) => (byte*)*(IntPtr*)(img + 28);
 
-    // A 5x3 image of the given format whose pixels differ by row and column, saved as BMP.
-    static string Draw(PixelFormat format) {
-        string path = Path.Combine(Dir, "src" + (int)format + ".bmp");
-        using (Bitmap bmp = new Bitmap(5, 3, format)) {
+    // A width x 3 image of the given format whose pixels differ by row and column, saved as BMP.
+    static string Draw(PixelFormat format, int width = 5) {
+        string path = Path.Combine(Dir, "src" + (int)format + "x" + width + ".bmp");
+        using (Bitmap bmp = new Bitmap(width, 3, format)) {
             if (format == PixelFormat.Format8bppIndexed) {
                 ColorPalette cp = bmp.Palette;
                 for (int i = 0; i < cp.Entries.Length; i++) {
@@ -47,7 +47,7 @@ public unsafe class ImageTests
                 }
                 bmp.Palette = cp;
             }
-            BitmapData data = bmp.LockBits(new Rectangle(0, 0, 5, 3), ImageLockMode.WriteOnly, format);
+            BitmapData data = bmp.LockBits(new Rectangle(0, 0, width, 3), ImageLockMode.WriteOnly, format);
             for (int y = 0; y < 3; y++) {
                 byte* row = (byte*)data.Scan0 + y * data.Stride;
                 for (int x = 0; x < data.Stride; x++) {
@@ -95,5 +95,65 @@ public unsafe class ImageTests
         Assert.Equal("PixelFormat(" + (int)PixelFormat.Format32bppArgb + ") is Not Supported!", LastError());
         Assert.True(Create(Path.Combine(Dir, "missing.bmp")) == null);
         Assert.NotEqual("No Error", LastError());
+    }
+
+    // Each source saved in each format gives 0 and a file of the same size; PNG and BMP read back
+    // the same pixels and palette. libgdiplus cannot encode indexed images as TIFF: -1 and its text.
+    [Theory]
+    [InlineData(PixelFormat.Format24bppRgb)]
+    [InlineData(PixelFormat.Format8bppIndexed)]
+    [InlineData(PixelFormat.Format1bppIndexed)]
+    public void Save_writes_every_format(PixelFormat format) {
+        string source = Draw(format);
+        byte* img = Create(source);
+        string[] extensions = { "jpg", "png", "tif", "gif", "bmp" };
+        for (int id = 0; id <= 4; id++) {
+            string path = Path.Combine(Dir, "out" + (int)format + "." + extensions[id]);
+            File.Delete(path);
+            if (id == 2 && format != PixelFormat.Format24bppRgb) {
+                Assert.Equal(-1, Save(path, img, id));
+                Assert.Contains("not implemented", LastError());
+                continue;
+            }
+            Assert.Equal(0, Save(path, img, id));
+            Assert.Equal("No Error", LastError());
+            using (Bitmap expected = new Bitmap(source))
+            using (Bitmap actual = new Bitmap(path)) {
+                Assert.Equal(expected.Size, actual.Size);
+                if (id == 1 || id == 4) {
+                    Assert.Equal(expected.Palette.Entries, actual.Palette.Entries);
+                    for (int y = 0; y < 3; y++) {
+                        for (int x = 0; x < 5; x++) {
+                            Assert.Equal(expected.GetPixel(x, y), actual.GetPixel(x, y));
+                        }
+                    }
+                }
+            }
+        }
+    }
+
+    [Fact]
+    public void Save_refuses_unsupported_shapes_and_format_ids() {
+        byte* img = Create(Draw(PixelFormat.Format24bppRgb));
+        string path = Path.Combine(Dir, "refused.png");
+        Assert.Equal(-1, Save(path, img, 5));
+        Assert.Equal(-1, Save(path, img, -1));
+        *(int*)(img + 20) = 16;
+        Assert.Equal(-1, Save(path, img, 1));
+        Assert.Equal("Not Supported!", LastError());
+    }
+
+    [Fact]
+    public void SetQuality_clamps_and_lowers_jpeg_size() {
+        byte* img = Create(Draw(PixelFormat.Format24bppRgb, 64));
+        int old = Module1.scImageHandler_SetQuality(150);
+        Assert.Equal(100, Module1.scImageHandler_SetQuality(-5));
+        Assert.Equal(0, Module1.scImageHandler_SetQuality(10));
+        string low = Path.Combine(Dir, "q10.jpg"), high = Path.Combine(Dir, "q95.jpg");
+        Save(low, img, 0);
+        Module1.scImageHandler_SetQuality(95);
+        Save(high, img, 0);
+        Module1.scImageHandler_SetQuality(old);
+        Assert.True(new FileInfo(low).Length < new FileInfo(high).Length);
     }
 }
