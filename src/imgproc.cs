@@ -297,6 +297,9 @@ unsafe internal partial class Module1
                 result = -1;
                 myGlobal.str_error = exp.Message;
             }
+            finally {
+                bmp?.Dispose();
+            }
         }
         return result;
     }
