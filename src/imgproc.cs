@@ -136,8 +136,8 @@ unsafe internal partial class Module1
     internal static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 
     /// <summary>
-    /// Allocates 40 bytes for the descriptor and runs av on it; if av throws, the finally block
-    /// frees the memory so nothing leaks, and a null allocation returns null.
+    /// Allocates 40 bytes for the descriptor and runs InitMetaImg on it; if InitMetaImg throws, the
+    /// finally block frees the memory so nothing leaks, and a null allocation returns null.
     /// </summary>
     internal unsafe static scMetaImg* NewMetaImg() {
         scMetaImg* par_ptr = (scMetaImg*)@new(40u);
@@ -145,7 +145,7 @@ unsafe internal partial class Module1
         scMetaImg* result;
         try {
             if (par_ptr != null) {
-                result = av(par_ptr);
+                result = InitMetaImg(par_ptr);
             } else {
                 result = null;
             }
@@ -258,10 +258,10 @@ unsafe internal partial class Module1
                 switch (color_format) {
                     case 8:
                     case 24:
-                        result = bd(ptr0, p_meta_img);
+                        result = CopyPixels(ptr0, p_meta_img);
                         break;
                     case 1:
-                        result = be(ptr0, p_meta_img);
+                        result = CopyOneBitPixels(ptr0, p_meta_img);
                         break;
                 }
                 bmp.UnlockBits(img_data);
@@ -392,12 +392,12 @@ unsafe internal partial class Module1
         return result;
     }
     internal unsafe static void* scImageHandler_Create(sbyte* img_filename) {
-        return (void*)bj(img_filename);
+        return (void*)LoadMetaImg(img_filename);
     }
     /// <summary>
     /// Sets a fresh descriptor to empty, with null pixel and palette pointers and zero fields.
     /// </summary>
-    internal unsafe static scMetaImg* av(scMetaImg* p_meta_img) {
+    internal unsafe static scMetaImg* InitMetaImg(scMetaImg* p_meta_img) {
         for (int i = 0; i < 40; i++) {
             *(byte*)((nint)p_meta_img + i) = 0;
         }
@@ -407,7 +407,7 @@ unsafe internal partial class Module1
     /// Loads the file into a new descriptor, rows top to bottom at the bytes per row stored at
     /// offset 8; returns null with the error text set when the file or its format fails.
     /// </summary>
-    internal unsafe static scMetaImg* bj(sbyte* img_filename) {
+    internal unsafe static scMetaImg* LoadMetaImg(sbyte* img_filename) {
         try {
             using (Bitmap bmp = new Bitmap(new string(img_filename))) {
                 scMetaImg* p_meta_img = NewMetaImg();
@@ -441,17 +441,17 @@ unsafe internal partial class Module1
     /// <summary>
     /// Copies the descriptor's rows into Scan0 at the bitmap's 4-byte aligned stride.
     /// </summary>
-    internal unsafe static int bd(byte* scan0, scMetaImg* p_meta_img) {
+    internal unsafe static int CopyPixels(byte* scan0, scMetaImg* p_meta_img) {
         int width = *(int*)((nint)p_meta_img + 12);
         int color_format = *(int*)((nint)p_meta_img + 24) * *(int*)((nint)p_meta_img + 20);
         CopyRows((byte*)*(nint*)p_meta_img, *(int*)((nint)p_meta_img + 8), scan0, (width * color_format + 31) / 32 * 4, (width * color_format + 7) / 8, *(int*)((nint)p_meta_img + 16), color_format);
         return 0;
     }
     /// <summary>
-    /// 1-bit rows stay packed as they are, eight pixels a byte, so the row copy of bd serves.
+    /// 1-bit rows stay packed as they are, eight pixels a byte, so the row copy of CopyPixels serves.
     /// </summary>
-    internal unsafe static int be(byte* scan0, scMetaImg* p_meta_img) {
-        return bd(scan0, p_meta_img);
+    internal unsafe static int CopyOneBitPixels(byte* scan0, scMetaImg* p_meta_img) {
+        return CopyPixels(scan0, p_meta_img);
     }
     /// <summary>
     /// Copies row_bytes of each row; 24-bit pixels swap their first and third bytes, since the
