@@ -141,7 +141,7 @@ unsafe internal partial class Module1
     /// </summary>
     internal unsafe static scMetaImg* NewMetaImg() {
         scMetaImg* par_ptr = (scMetaImg*)@new(40u);
-        bool flag = false;
+        bool initialized = false;
         scMetaImg* result;
         try {
             if (par_ptr != null) {
@@ -149,11 +149,11 @@ unsafe internal partial class Module1
             } else {
                 result = null;
             }
-            flag = true;
+            initialized = true;
         }
         finally {
-            if (!flag) {
-                delete((void*)par_ptr);
+            if (!initialized) {
+                delete(par_ptr);
             }
         }
         return result;
@@ -161,9 +161,9 @@ unsafe internal partial class Module1
     /// <summary>
     /// Matches on exact MIME type text and returns null when no installed encoder has it.
     /// </summary>
-    internal static ImageCodecInfo GetEncoderInfo(string mineType) {
+    internal static ImageCodecInfo GetEncoderInfo(string mimeType) {
         foreach (ImageCodecInfo codec in ImageCodecInfo.GetImageEncoders()) {
-            if (codec.MimeType == mineType) {
+            if (codec.MimeType == mimeType) {
                 return codec;
             }
         }
@@ -186,10 +186,9 @@ unsafe internal partial class Module1
         // count must not exceed the bitmap's own palette length or Entries[i] throws.
         if (*(int*)((nint)p_meta_img + 36) > 0) {
             ColorPalette cp = bmp.Palette;
-            SC_METAIMG_PALETTE* ptr = (SC_METAIMG_PALETTE*)*(nint*)((nint)p_meta_img + 28);
-            SC_METAIMG_PALETTE* pal = ptr;
-            int num = *(int*)((nint)p_meta_img + 36);
-            for (int i = 0; i < num; i++) {
+            SC_METAIMG_PALETTE* pal = (SC_METAIMG_PALETTE*)*(nint*)((nint)p_meta_img + 28);
+            int count = *(int*)((nint)p_meta_img + 36);
+            for (int i = 0; i < count; i++) {
                 byte* entry = (byte*)pal;
                 // Each source entry is laid out R, G, B, A in bytes 0 to 3, while FromArgb takes
                 // alpha first, hence the reordered indexes.
@@ -212,45 +211,41 @@ unsafe internal partial class Module1
         // Identifiers 0 to 4 index the format table below as JPEG, PNG, TIFF, GIF and BMP;
         // anything outside returns -1 without touching the error text.
         if (img_format_id >= 0 && img_format_id <= 4) {
-            string str;
+            string filename;
             try {
 
-                str = null;
+                filename = null;
                 bmp = null;
                 rect = default(Rectangle);
                 img_data = null;
                 img_format = null;
-                int num = 1;
-                System.Drawing.Imaging.ImageFormat[] array = new System.Drawing.Imaging.ImageFormat[5];
-                array[0] = System.Drawing.Imaging.ImageFormat.Jpeg;
-                array[1] = System.Drawing.Imaging.ImageFormat.Png;
-                array[2] = System.Drawing.Imaging.ImageFormat.Tiff;
-                array[3] = System.Drawing.Imaging.ImageFormat.Gif;
-                array[4] = System.Drawing.Imaging.ImageFormat.Bmp;
-                img_formats = array;
+                int save_via_memory = 1;
+                img_formats = new ImageFormat[5];
+                img_formats[0] = ImageFormat.Jpeg;
+                img_formats[1] = ImageFormat.Png;
+                img_formats[2] = ImageFormat.Tiff;
+                img_formats[3] = ImageFormat.Gif;
+                img_formats[4] = ImageFormat.Bmp;
 
                 int width = *(int*)((nint)p_meta_img + 12);
-                int num5 = *(int*)((nint)p_meta_img + 16);
-                int num6 = *(int*)((nint)p_meta_img + 20);
+                int height = *(int*)((nint)p_meta_img + 16);
+                int bit = *(int*)((nint)p_meta_img + 20);
                 // The colour format is the product of the fields at offsets 24 and 20, for example
                 // 3 channels times 8 bits gives 24 and 1 channel times 1 bit gives 1.
-                int num7 = *(int*)((nint)p_meta_img + 24) * num6;
-                int color_format = num7;
+                int color_format = *(int*)((nint)p_meta_img + 24) * bit;
 
                 // Any value other than 1, 4 or 8 falls through to a 24-bit RGB bitmap, so the
                 // caller must have limited the format first.
-                bmp = CreateBitmap(width, num5, color_format);
+                bmp = CreateBitmap(width, height, color_format);
                 SetBitmapPalette(p_meta_img, bmp);
 
-                Rectangle rectangle = new Rectangle(0, 0, bmp.Width, bmp.Height);
-                rect = rectangle;
+                rect = new Rectangle(0, 0, bmp.Width, bmp.Height);
 
                 // The pixel buffer stays locked while the copy routines write through Scan0; it is
                 // unlocked before saving, so the encoder sees the copied pixels.
-                img_data = bmp.LockBits(rectangle, ImageLockMode.ReadWrite, bmp.PixelFormat);
+                img_data = bmp.LockBits(rect, ImageLockMode.ReadWrite, bmp.PixelFormat);
 
-                IntPtr intPtr = img_data.Scan0;
-                byte* ptr0 = (byte*)(void*)intPtr;
+                byte* scan0 = (byte*)img_data.Scan0;
 
                 img_format = img_formats[img_format_id];
                 // A 4-bit format builds a bitmap but no case copies pixels into it; only 1, 8 and
@@ -258,17 +253,17 @@ unsafe internal partial class Module1
                 switch (color_format) {
                     case 8:
                     case 24:
-                        result = CopyPixels(ptr0, p_meta_img);
+                        result = CopyPixels(scan0, p_meta_img);
                         break;
                     case 1:
-                        result = CopyOneBitPixels(ptr0, p_meta_img);
+                        result = CopyOneBitPixels(scan0, p_meta_img);
                         break;
                 }
                 bmp.UnlockBits(img_data);
 
-                str = new string(img_filename);
-                if (num == 0) {
-                    bmp.Save(str, img_format);
+                filename = new string(img_filename);
+                if (save_via_memory == 0) {
+                    bmp.Save(filename, img_format);
                 } else {
                     // The image is encoded into memory first and then written in one call, so a
                     // failing encoder leaves no partial file on disk.
@@ -285,7 +280,7 @@ unsafe internal partial class Module1
                         bmp.Save(ms, img_format);
                     }
                     // WriteAllBytes replaces any existing file at this path.
-                    File.WriteAllBytes(str, ms.ToArray());
+                    File.WriteAllBytes(filename, ms.ToArray());
                 }
 
                 myGlobal.str_error = "No Error";
@@ -306,10 +301,10 @@ unsafe internal partial class Module1
     internal unsafe static void GetBitmapPalette(Bitmap bmp, scMetaImg* p_meta_img) {
         // Every entry of the bitmap's palette is written back, so the destination table must hold
         // at least this many 4-byte entries.
-        int num = bmp.Palette.Entries.Length;
-        if (num != 0) {
+        int count = bmp.Palette.Entries.Length;
+        if (count != 0) {
             SC_METAIMG_PALETTE* ptr = (SC_METAIMG_PALETTE*)*(nint*)((nint)p_meta_img + 28);
-            for (int i = 0; i < num; i++) {
+            for (int i = 0; i < count; i++) {
                 *(byte*)((nint)ptr + 2) = bmp.Palette.Entries[i].B;
                 *(byte*)((nint)ptr + 1) = bmp.Palette.Entries[i].G;
                 *(byte*)ptr = bmp.Palette.Entries[i].R;
@@ -364,22 +359,22 @@ unsafe internal partial class Module1
     /// Clamps the JPEG quality to 0 through 100 and returns the previous value, for example a
     /// request of 150 stores 100.
     /// </summary>
-    internal static int scImageHandler_SetQuality(int qality) {
-        int quality = (int)myGlobal.q_value;
-        if (qality < 0) {
+    internal static int scImageHandler_SetQuality(int quality) {
+        int previous = (int)myGlobal.q_value;
+        if (quality < 0) {
             myGlobal.q_value = 0L;
-        } else if (qality > 100) {
+        } else if (quality > 100) {
             myGlobal.q_value = 100L;
         } else {
-            myGlobal.q_value = qality;
+            myGlobal.q_value = quality;
         }
-        return quality;
+        return previous;
     }
     internal unsafe static int scImageHandler_Save(sbyte* img_filename, scMetaImg* p_meta_img, int img_format_id) {
         int result = -1;
         // Same channel-times-bits product as SaveBitmap uses; only 1, 8 and 24 are passed on.
-        int num = *(int*)((nint)p_meta_img + 24) * *(int*)((nint)p_meta_img + 20);
-        switch (num) {
+        int color_format = *(int*)((nint)p_meta_img + 24) * *(int*)((nint)p_meta_img + 20);
+        switch (color_format) {
             default:
                 myGlobal.str_error = "Not Supported!";
                 break;
@@ -392,7 +387,7 @@ unsafe internal partial class Module1
         return result;
     }
     internal unsafe static void* scImageHandler_Create(sbyte* img_filename) {
-        return (void*)LoadMetaImg(img_filename);
+        return LoadMetaImg(img_filename);
     }
     /// <summary>
     /// Sets a fresh descriptor to empty, with null pixel and palette pointers and zero fields.
@@ -413,7 +408,7 @@ unsafe internal partial class Module1
                 scMetaImg* p_meta_img = NewMetaImg();
                 int channel, width, height, bit, pal_size;
                 if (GetBitmapInfo(bmp, &channel, &width, &height, &bit, &pal_size) == -1) {
-                    delete((void*)p_meta_img);
+                    delete(p_meta_img);
                     return null;
                 }
                 int row_bytes = (width * channel * bit + 7) / 8;
@@ -427,7 +422,7 @@ unsafe internal partial class Module1
                 GetBitmapPalette(bmp, p_meta_img);
                 *(nint*)p_meta_img = (nint)@new((uint)(row_bytes * height));
                 BitmapData img_data = bmp.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, bmp.PixelFormat);
-                CopyRows((byte*)(void*)img_data.Scan0, img_data.Stride, (byte*)*(nint*)p_meta_img, row_bytes, row_bytes, height, channel * bit);
+                CopyRows((byte*)img_data.Scan0, img_data.Stride, (byte*)*(nint*)p_meta_img, row_bytes, row_bytes, height, channel * bit);
                 bmp.UnlockBits(img_data);
                 myGlobal.str_error = "No Error";
                 return p_meta_img;
@@ -494,7 +489,6 @@ internal class myGlobal
     /// </summary>
     static myGlobal()
     {
-        myGlobal.str_error = null;
         myGlobal.str_error = "No Error";
         myGlobal.q_value = 75L;
     }
