@@ -12,25 +12,25 @@ using System.IO;
 unsafe internal partial class Module1
 {
     [FixedAddressValueTypeAttribute]
-    internal static b.Progress s_dynamic_init_kind_of_offset_below_threshold;
+    internal static CrtImplementationDetails.Progress s_dynamic_init_kind_of_offset_below_threshold;
 
     [FixedAddressValueTypeAttribute]
     internal static int s_pad_file_at_bind_or_edit_section_restriction;
 
     [FixedAddressValueTypeAttribute]
-    internal static b.Progress s_dynamic_initialization_progress;
+    internal static CrtImplementationDetails.Progress s_dynamic_initialization_progress;
 
     [FixedAddressValueTypeAttribute]
     internal static int s_ilnotfound_or_sorted_items_not_matching_unsorted;
 
     [FixedAddressValueTypeAttribute]
-    internal static b.Progress s_execution_progress_of_dynamic_initialization;
+    internal static CrtImplementationDetails.Progress s_execution_progress_of_dynamic_initialization;
 
     [FixedAddressValueTypeAttribute]
     internal static bool s_platform_uses_cur_drive_letter_env_vars;
 
     [FixedAddressValueTypeAttribute]
-    internal static b.Progress s_dynamic_force_inline_attr_may_not_validly_restrict;
+    internal static CrtImplementationDetails.Progress s_dynamic_force_inline_attr_may_not_validly_restrict;
 
     [FixedAddressValueTypeAttribute]
     internal unsafe static delegate*<void>* __onexitend_app_domain;
@@ -494,7 +494,7 @@ internal class myGlobal
     }
 }
 
-namespace b {
+namespace CrtImplementationDetails {
     internal enum Progress {
     }
 
